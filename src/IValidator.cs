@@ -1,0 +1,10 @@
+namespace Taldeto.Oems.WebService
+{
+    /// <summary>
+    /// Returns (ok, message). T is restricted to reference types.
+    /// </summary>
+    interface IValidator<T>  where T :class
+    {
+        (bool, string) Validate(T t);
+    }
+}

@@ -5,6 +5,6 @@ namespace Taldeto.Oems.WebService
     /// </summary>
     interface IValidator<T>  where T :class
     {
-        (bool, string) Validate(T t);
+        (bool isValid, string message) Validate(T t);
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -59,6 +61,16 @@ namespace Taldeto.Oems.WebService.Tests
 
         public string TokenEndpoint => "http://" + Host + "/token";
 
+        /// <summary>
+        /// A client connected as the shipped data's single user, with client credentials.
+        /// </summary>
+        public async Task<APIClient> Connect()
+        {
+            var client = new APIClient(Api, TokenEndpoint, "oems-app", "equities", "alice", clientSecret: "oems-secret");
+            await client.Connect();
+            return client;
+        }
+
         public async Task Post(string pathAndQuery, string json = "{}")
         {
             var response = await _http.PostAsync("http://" + Host + pathAndQuery, new StringContent(json, Encoding.UTF8, "application/json"));
@@ -86,6 +98,42 @@ namespace Taldeto.Oems.WebService.Tests
                 _process.Kill();
             _process.Dispose();
             _http.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Keeps what a subscription delivers, for a test to wait on.
+    /// </summary>
+    public sealed class Updates<T>
+    {
+        private readonly List<T> _items = new List<T>();
+
+        public void Add(T item)
+        {
+            lock (_items)
+                _items.Add(item);
+        }
+
+        public List<T> Items
+        {
+            get
+            {
+                lock (_items)
+                    return _items.ToList();
+            }
+        }
+
+        public async Task<T> WaitFor(Func<T, bool> match)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (DateTime.UtcNow < deadline)
+            {
+                var found = Items.Where(match).ToList();
+                if (found.Count > 0)
+                    return found[0];
+                await Task.Delay(50);
+            }
+            throw new TimeoutException("No matching update arrived.");
         }
     }
 

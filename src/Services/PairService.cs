@@ -22,6 +22,7 @@ namespace Taldeto.Oems.WebService.Services
         private readonly ISession _session;
         private readonly PairRegisterParametersValidator _pairRegisterValidator = new PairRegisterParametersValidator();
         private readonly PairCancelParametersValidator _pairCancelValidator = new PairCancelParametersValidator();
+        private readonly PairUpParametersValidator _pairUpValidator = new PairUpParametersValidator();
 
         public PairService(ISession session)
         {
@@ -90,10 +91,17 @@ namespace Taldeto.Oems.WebService.Services
         }
 
         /// <summary>
-        /// Forwarded without validation.
+        /// Throws ValidationException before sending when the pair-up validator rejects the
+        /// parameters.
         /// </summary>
         public Task<JsonElement> PairUp(PairUpParameters parameters)
         {
+            var (isValid, message) = _pairUpValidator.Validate(parameters);
+            if (!isValid)
+            {
+                throw new ValidationException(message);
+            }
+
             return SendRequest("pairUp", parameters);
         }
 

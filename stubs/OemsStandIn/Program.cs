@@ -26,6 +26,7 @@ namespace OemsStandIn
 
             var tokens = new Tokens(data);
             var hub = new Hub(data, tokens);
+            new OrderBook(hub);
 
             var app = builder.Build();
             app.UseWebSockets();

@@ -57,8 +57,7 @@ namespace Taldeto.Oems.WebService.Services
         public Task<IDisposable> Subscribe(
             ISubscriptionParameters parameters, Action<IEnumerable<JsonElement>> onUpdate)
         {
-            // The service name doubles as the data key, so the message data must hold an array
-            // under that same name.
+            // The service name picks the data key, mapped in ExtractItems where the two differ.
             return _session.Subscribe(
                 _serviceName,
                 parameters,
@@ -77,6 +76,16 @@ namespace Taldeto.Oems.WebService.Services
 
         private static IEnumerable<JsonElement> ExtractItems(ServerMessage message, string key)
         {
+            // Service names differ from the data keys, e.g. service "borrow" sends its items under
+            // "orders".
+            if (key == "borrow")
+            {
+                key = "orders";
+            }
+            else if (key == "compliances")
+            {
+                key = "complianceViolations";
+            }
             var items = message.Data;
             // GetProperty throws KeyNotFoundException when the key is absent, and EnumerateArray
             // throws when the value is not an array.
@@ -90,16 +99,6 @@ namespace Taldeto.Oems.WebService.Services
             string dataName,
             Action<IEnumerable<JsonElement>> onUpdate)
         {
-            // Service names differ from the data keys, e.g. service "borrow" sends its items under
-            // "orders".
-            if (dataName == "borrow")
-            {
-                dataName = "orders";
-            }
-            else if (dataName == "compliances")
-            {
-                dataName = "complianceViolations";
-            }
             var items = ExtractItems(message, dataName);
 
             // Messages without isComplete are live updates and go straight through, skipping the

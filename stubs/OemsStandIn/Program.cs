@@ -27,6 +27,7 @@ namespace OemsStandIn
             var tokens = new Tokens(data);
             var hub = new Hub(data, tokens);
             new OrderBook(hub);
+            new Catalog(hub, data);
 
             var app = builder.Build();
             app.UseWebSockets();

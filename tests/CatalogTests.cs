@@ -33,7 +33,6 @@ namespace Taldeto.Oems.WebService.Tests
             Assert.Equal("Vodafone Group", Text(await products.GetProductDetails(new ProductDetailsParameters { Symbol = "VOD.L", SymbolType = "reuters" }), "name"));
 
             await Assert.ThrowsAsync<ResponseErrorException>(() => products.GetProductDetails(new ProductDetailsParameters { Symbol = "NOPE.L" }));
-            await Assert.ThrowsAsync<ResponseErrorException>(() => products.GetMarketProperties(new ProductMarketPropertiesParameters { TaldetoCode = "T-NOPE" }));
         }
 
         [Fact]

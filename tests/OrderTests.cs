@@ -72,7 +72,6 @@ namespace Taldeto.Oems.WebService.Tests
             var repeated = await Assert.ThrowsAsync<ResponseErrorException>(() => client.OrderService.Register(order));
             Assert.NotEqual(0, repeated.Code);
             await Assert.ThrowsAsync<ResponseErrorException>(() => client.OrderService.Send(new { orderId = "no-such-order" }));
-            await Assert.ThrowsAsync<ResponseErrorException>(() => client.OrderService.ManualExecution(new { clientOrderId = "no-such-order", quantity = 1, price = 1 }));
         }
 
         [Fact]

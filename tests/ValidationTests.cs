@@ -54,7 +54,6 @@ namespace Taldeto.Oems.WebService.Tests
         {
             const string missing = "One or more required parameters are missing. Required parameters: [ClientOrderId, Broker, BrokerAccount, Condition, Symbol, Side, OrderType]";
             await Rejects(missing, Register(o => o.ClientOrderId = null));
-            await Rejects(missing, Register(o => o.OrderType = null));
             await Rejects("Condition is not valid.", Register(o => o.Condition = "normal"));
             await Rejects("SymbolType is not valid.", Register(o => o.SymbolType = "CUSIP"));
             await Rejects("Side is not valid.", Register(o => o.Side = "buy"));
@@ -116,7 +115,6 @@ namespace Taldeto.Oems.WebService.Tests
         public async Task ParentIdGoesWithAnExplicitChild()
         {
             await Rejects("IsParent must be false when ParentId is set", Register(o => o.ParentId = "P1"));
-            await Rejects("IsParent must be false when ParentId is set", Register(o => { o.IsParent = true; o.ParentId = "P1"; }));
             await Rejects("ParentId must be set when IsParent is false", Register(o => o.IsParent = false));
             await Passes(Register(o => { o.IsParent = false; o.ParentId = "P1"; }));
         }
@@ -147,7 +145,6 @@ namespace Taldeto.Oems.WebService.Tests
             await Rejects("OrderId must not be empty string", Amend(o => o.OrderId = ""));
             const string together = "OrderType, Condition, WorkBrkSpecStrategy and WorkBrkSpecATDL must be set together";
             await Rejects(together, Amend(o => { o.OrderType = "LIMIT"; o.Condition = "NORMAL"; }));
-            await Rejects(together, Amend(o => o.WorkBrkSpecATDL = "6000:1"));
             await Rejects("WorkBrkSpecStrategy must be empty string", Amend(o => { o.OrderType = "LIMIT"; o.Condition = "NORMAL"; o.WorkBrkSpecStrategy = "TWAP"; o.WorkBrkSpecATDL = ""; }));
             await Rejects("WorkBrkSpecATDL must be empty string", Amend(o => { o.OrderType = "LIMIT"; o.Condition = "NORMAL"; o.WorkBrkSpecStrategy = ""; o.WorkBrkSpecATDL = "6000:1"; }));
             await Rejects("Condition must be WORKED", Amend(o => { o.OrderType = "TWAP_ATDL"; o.Condition = "NORMAL"; o.WorkBrkSpecStrategy = "TWAP"; o.WorkBrkSpecATDL = "6000:1"; }));

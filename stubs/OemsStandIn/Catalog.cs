@@ -48,7 +48,7 @@ namespace OemsStandIn
 
             hub.Handle("quotes", "request", (p, changes) =>
             {
-                var quote = (p["quote"] as JsonObject ?? throw new Refusal(400, "Missing parameter 'quote'")).DeepClone().AsObject();
+                var quote = Refusal.Required(p, "quote").DeepClone().AsObject();
                 quote["requestId"] = NextId("R");
                 quote["state"] = "REQUESTED";
                 _quotes.Add(quote);
@@ -66,7 +66,7 @@ namespace OemsStandIn
 
             hub.Handle("borrow", "create", (p, changes) =>
             {
-                var order = (p["order"] as JsonObject ?? throw new Refusal(400, "Missing parameter 'order'")).DeepClone().AsObject();
+                var order = Refusal.Required(p, "order").DeepClone().AsObject();
                 if (_borrowOrders.Any(x => (string)x["clientOrderId"] == (string)order["clientOrderId"]))
                     throw new Refusal(409, $"ClientOrderId '{order["clientOrderId"]}' is already used.");
                 order["orderId"] = NextId("B");
@@ -122,7 +122,7 @@ namespace OemsStandIn
         /// </summary>
         private JsonNode Approve(JsonObject p, List<(string Feed, JsonNode Item)> changes, bool isDecision)
         {
-            var sent = p["complianceViolation"] as JsonObject ?? throw new Refusal(400, "Missing parameter 'complianceViolation'");
+            var sent = Refusal.Required(p, "complianceViolation");
             var violation = _violations.Find(x => (string)x["complianceViolationId"] == (string)sent["complianceViolationId"])
                             ?? throw new Refusal(404, $"Unknown compliance violation '{sent["complianceViolationId"]}'");
             var orders = violation["complianceViolatingOrders"]!.AsArray();

@@ -26,6 +26,14 @@ namespace OemsStandIn
         public int Code { get; }
 
         public new JsonNode Data { get; }
+
+        /// <summary>
+        /// The named object parameter, or a refusal when it is missing.
+        /// </summary>
+        public static JsonObject Required(JsonObject parameters, string name)
+        {
+            return parameters[name] as JsonObject ?? throw new Refusal(400, $"Missing parameter '{name}'");
+        }
     }
 
     /// <summary>

@@ -23,8 +23,8 @@ namespace OemsStandIn
 
         public OrderBook(Hub hub)
         {
-            hub.Handle("orders", "register", (p, changes) => Register(Object(p, "order"), "REGISTERED", changes));
-            hub.Handle("orders", "registerAndSend", (p, changes) => Register(Object(p, "order"), "SENT", changes));
+            hub.Handle("orders", "register", (p, changes) => Register(Refusal.Required(p, "order"), "REGISTERED", changes));
+            hub.Handle("orders", "registerAndSend", (p, changes) => Register(Refusal.Required(p, "order"), "SENT", changes));
             hub.Handle("orders", "send", (p, changes) => Change(Find(p), changes, "SENT"));
             hub.Handle("orders", "amend", (p, changes) => Change(Amend(p), changes));
             hub.Handle("orders", "amendAndSend", (p, changes) => Change(Amend(p), changes, "SENT"));
@@ -62,11 +62,6 @@ namespace OemsStandIn
             hub.AddFeed("analytics", new Feed("analytics",
                 p => new[] { Analytics(p) },
                 (p, x) => (string)x["symbol"] == (string)p["symbol"] && InWindow(p, x) ? Analytics(p) : null));
-        }
-
-        private static JsonObject Object(JsonObject p, string name)
-        {
-            return p[name] as JsonObject ?? throw new Refusal(400, $"Missing parameter '{name}'");
         }
 
         private static List<JsonObject> Legs(JsonObject p)

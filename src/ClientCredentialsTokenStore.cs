@@ -42,13 +42,20 @@ namespace Taldeto.Oems.WebService
             _clientSecret = clientSecret;
             _log = LoggerUtils.createOrNullLogger<TokenStore>(loggerFactory);
 
-            // The refresh runs on the timer thread. An exception thrown here is not observed by
-            // any caller, and the event is then not raised.
+            // The refresh runs on the timer thread. No caller awaits it, so a failure is logged
+            // here, the event is not raised, and the timer tries again at the same interval.
             _timer.Elapsed += async (sender, e) =>
             {
-                var retVal = await FetchTokens().ConfigureAwait(false);
-                _refreshTokenResponse = retVal;
-                RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
+                try
+                {
+                    var retVal = await FetchTokens().ConfigureAwait(false);
+                    _refreshTokenResponse = retVal;
+                    RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
+                }
+                catch (Exception ex)
+                {
+                    _log.LogError(ex, "Scheduled token refresh failed.");
+                }
             };
         }
         public bool IsAccessTokenFlow()

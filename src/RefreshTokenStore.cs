@@ -42,10 +42,19 @@ namespace Taldeto.Oems.WebService
 
             _timer.Elapsed += async (sender, e) =>
             {
-                var retVal = await FetchTokens().ConfigureAwait(false);
-                _refreshTokenResponse = retVal;
-                if (_refreshTokenResponse != null)
-                    RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
+                try
+                {
+                    var retVal = await FetchTokens().ConfigureAwait(false);
+                    _refreshTokenResponse = retVal;
+                    if (_refreshTokenResponse != null)
+                        RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
+                }
+                catch (Exception ex)
+                {
+                    // No caller awaits a scheduled refresh. The timer tries again at the same
+                    // interval.
+                    _log.LogError(ex, "Scheduled token refresh failed.");
+                }
             };
         }
         public bool IsAccessTokenFlow()

@@ -41,9 +41,18 @@ namespace Taldeto.Oems.WebService
 
             _timer.Elapsed += async (sender, e) =>
             {
-                var retVal = await FetchTokens().ConfigureAwait(false);
-                _refreshTokenResponse = retVal;
-                RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
+                try
+                {
+                    var retVal = await FetchTokens().ConfigureAwait(false);
+                    _refreshTokenResponse = retVal;
+                    RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
+                }
+                catch (Exception ex)
+                {
+                    // No caller awaits a scheduled refresh. The timer tries again at the same
+                    // interval.
+                    _log.LogError(ex, "Scheduled token refresh failed.");
+                }
             };
         }
         public bool IsAccessTokenFlow()
@@ -60,8 +69,8 @@ namespace Taldeto.Oems.WebService
                 // Prepare the body of the request
                 if (_refreshToken == null)
                 {
-                    // The file is read only on the first call. After that the in-memory token is
-                    // reused.
+                    // The file is read only on the first call. After that the in-memory token,
+                    // the latest one received, is used.
                     _refreshToken = await _tokenPersistence.Get().ConfigureAwait(false);
                 }
                 var form = new FormUrlEncodedContent(new[]
@@ -82,8 +91,9 @@ namespace Taldeto.Oems.WebService
                 // Log the retrieval and schedule the next refresh
                 _log.LogInformation($"Successfully refreshed. Expires in {refreshTokenResponse.ExpiresIn} seconds.");
 
-                // The new refresh token is persisted, but the in-memory one is not updated. Later
-                // refreshes keep sending the token first read from the file.
+                // The new refresh token is persisted and sent on the next refresh, since a server
+                // that rotates refresh tokens refuses one that has been used.
+                _refreshToken = refreshTokenResponse.RefreshToken;
                 await _tokenPersistence.Set(refreshTokenResponse.RefreshToken).ConfigureAwait(false);
                 if (refreshTokenResponse.ExpiresIn > 0)
                 {

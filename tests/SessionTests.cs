@@ -144,22 +144,50 @@ namespace Taldeto.Oems.WebService.Tests
             client.Error += e => error = e;
             await client.Connect();
 
-            // The store refreshes after 90% of 30 s, but never sooner than 60 s.
+            // The stand-in takes each issued refresh token once, so the second refresh needs the new one.
+            var rotated = new DefaultTokenPersistence("oemsws_rotated_token");
+            await rotated.Set((string)(await standIn.Token(("client_id", "oems-app"), ("grant_type", "refresh_token"), ("refresh_token", "oems-refresh")))["refresh_token"]);
+            var rotatedLog = new LogRecorder();
+            using var rotatedClient = new APIClient(standIn.Api, standIn.TokenEndpoint, "oems-app", "equities", "alice", rotatedLog, rotated);
+            await rotatedClient.Connect();
+
+            // A refresh that meets a token endpoint that has gone away is logged, and the process lives on.
+            using var gone = new StandIn(data => data["tokenLifetimeSeconds"] = 30);
+            var goneLog = new LogRecorder();
+            using var credentials = ClientCredentials(standIn: gone, loggerFactory: goneLog);
+            await credentials.Connect();
+            var stored = new DefaultTokenPersistence("oemsws_gone_token");
+            await stored.Set("oems-refresh");
+            using var storedToken = new APIClient(gone.Api, gone.TokenEndpoint, "oems-app", "equities", "alice", goneLog, stored);
+            await storedToken.Connect();
+            var fresh = await gone.Token(("client_id", "oems-app"), ("grant_type", "refresh_token"), ("refresh_token", "oems-refresh"));
+            await WriteTokenFile((string)fresh["refresh_token"], (string)fresh["access_token"], DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 30);
+            using var tokenFile = new APIClient(gone.Api, gone.TokenEndpoint, "oems-app", "equities", "alice", goneLog, redirectEndpoint: "http://127.0.0.1/callback");
+            await tokenFile.Connect();
+            gone.Stop();
+
+            // The stores refresh after 90% of 30 s, but never sooner than 60 s.
             var deadline = DateTime.UtcNow.AddSeconds(90);
-            while (log.Messages.Count(x => x == "Successfully authenticated.") < 2 && DateTime.UtcNow < deadline)
+            while ((log.Messages.Count(x => x == "Successfully authenticated.") < 2 || rotatedLog.Messages.Count(x => x == "Successfully authenticated.") < 2
+                    || goneLog.Messages.Count(x => x == "Scheduled token refresh failed.") < 3) && DateTime.UtcNow < deadline)
                 await Task.Delay(500);
 
             Assert.Equal(2, log.Messages.Count(x => x == "Successfully authenticated."));
+            Assert.Equal(2, rotatedLog.Messages.Count(x => x == "Successfully authenticated."));
+            Assert.Equal(3, goneLog.Messages.Count(x => x == "Scheduled token refresh failed."));
             Assert.Null(error);
         }
 
         [Fact]
         public async Task FetchAvailableUsersListsEachUsersGroups()
         {
-            using var single = ClientCredentials();
+            var closed = 0;
+            using var single = ClientCredentials(onClose: () => closed++);
             var pairing = await single.FetchAvailableUsers();
             Assert.Equal(new[] { "equities" }, pairing["alice"]);
             Assert.Single(pairing);
+            // The lookups' own sessions are not the client: closing them does not call onClose.
+            Assert.Equal(0, closed);
 
             using var desk = ClientCredentials("desk-app", "desk-secret");
             var users = await desk.FetchAvailableUsers();
@@ -189,8 +217,9 @@ namespace Taldeto.Oems.WebService.Tests
 
             await _standIn.Post($"/admin/close?code={SlowConsumerCloseCodes.HardLimit}&reason=too%20slow");
             Assert.Equal((SlowConsumerCloseCodes.HardLimit, "too slow"), await disconnect.Task.WaitAsync(Wait));
-            // The closed socket ends the message loop, which the session reports once.
-            await error.Task.WaitAsync(Wait);
+            // An orderly close ends the message loop without an error.
+            await Task.Delay(1000);
+            Assert.False(error.Task.IsCompleted);
 
             client.Dispose();
             client.Dispose();

@@ -9,8 +9,9 @@ namespace OemsStandIn
 {
     /// <summary>
     /// client_credentials checks the client's secret; refresh_token takes the client's initial
-    /// refresh token or one issued to that client. Access and id tokens expire after the data
-    /// file's tokenLifetimeSeconds; refresh tokens do not.
+    /// refresh token or one issued to that client, which is then used up, as a server that
+    /// rotates refresh tokens does. Access and id tokens expire after the data file's
+    /// tokenLifetimeSeconds; refresh tokens do not.
     /// </summary>
     public class Tokens
     {
@@ -49,7 +50,7 @@ namespace OemsStandIn
                 case "refresh_token":
                     var refreshToken = (string)form["refresh_token"];
                     var known = refreshToken == (string)client["refreshToken"]
-                                || (refreshToken != null && _issued.TryGetValue(refreshToken, out var issued) && issued.Kind == "refresh" && issued.ClientId == (string)client["clientId"]);
+                                || (refreshToken != null && _issued.TryGetValue(refreshToken, out var issued) && issued.Kind == "refresh" && issued.ClientId == (string)client["clientId"] && _issued.TryRemove(refreshToken, out _));
                     if (!known)
                     {
                         return Refuse(400, "invalid_grant", "The refresh token is not valid for this client.");

@@ -177,10 +177,16 @@ namespace Taldeto.Oems.WebService
                 // throw.
                 var firstGroup = availableGroups.EnumerateArray().Select(x => x.ToString()).First();
                 session = _session.Clone(new ClientWebSocketWrapper());
-                var groupUsers = await session.FetchAvailableUsers(firstGroup).ConfigureAwait(false);
-                // The clone is disposed only on success. An exception from the lookup above skips
-                // this line.
-                session.Dispose();
+                JsonElement groupUsers;
+                try
+                {
+                    groupUsers = await session.FetchAvailableUsers(firstGroup).ConfigureAwait(false);
+                }
+                finally
+                {
+                    // The clone is disposed whether or not the lookup fails.
+                    session.Dispose();
+                }
 
                 var usersGroups = new Dictionary<string, System.Collections.Generic.IEnumerable<string>>();
                 var userProperty = groupUsers.GetProperty("user");

@@ -46,6 +46,7 @@ namespace Taldeto.Oems.WebService
         private readonly Action<JsonElement> _onWarning;
         private readonly Action<int?, string?> _onDisconnect;
         private readonly bool _isCloned;
+        private EventHandler<RefreshTokenResponse>? _reauthenticate;
         /// <summary>
         /// The three int flags are set with Interlocked, 0 meaning clear and 1 meaning set, so each
         /// transition happens once across threads.
@@ -92,6 +93,9 @@ namespace Taldeto.Oems.WebService
             _sendSemphaphore = new SemaphoreSlim(1);
         }
 
+        /// <summary>
+        /// The clone is a throwaway session, so disposing it does not call the caller's onClose.
+        /// </summary>
         public ISession Clone(IClientWebSocket webSocket)
         {
             return new Session(webSocket,
@@ -101,7 +105,7 @@ namespace Taldeto.Oems.WebService
                                _user,
                                _loggerFactory,
                                _onClosing,
-                               _onClose,
+                               null!,
                                _onWarning,
                                _onDisconnect,
                                isCloned: true);
@@ -121,8 +125,10 @@ namespace Taldeto.Oems.WebService
 
                 // Subscribed only after the first authentication succeeds. Each token refresh then
                 // re-authenticates this socket, and failures go to Error because no caller is
-                // awaiting them.
-                _tokenStore.RefreshTokenResponseChanged += async (s, e) =>
+                // awaiting them. The handler is kept so that Dispose, or another Open, removes it
+                // from a token store that may outlive this session.
+                _tokenStore.RefreshTokenResponseChanged -= _reauthenticate;
+                _reauthenticate = async (s, e) =>
                 {
                     try
                     {
@@ -133,6 +139,7 @@ namespace Taldeto.Oems.WebService
                         Error?.Invoke(ex);
                     }
                 };
+                _tokenStore.RefreshTokenResponseChanged += _reauthenticate;
             } catch (Exception ex)
             {
                 _log.LogError(ex, $"Failed to open the web socket connection...");
@@ -516,6 +523,10 @@ namespace Taldeto.Oems.WebService
 
                 if (result.MessageType == WebSocketMessageType.Close)
                 {
+                    // Nothing more can arrive, so the session is cancelled and the socket aborted,
+                    // as on a failure, but the loop ends without an error.
+                    CancelSession();
+                    _webSocket.Abort();
                     HandleCloseEvent(result);
                     return;
                 }
@@ -674,6 +685,7 @@ namespace Taldeto.Oems.WebService
             // Cancelled before clearing, so in-flight Sends are cancelled and the loop stops
             // instead of finding missing handlers.
             CancelSession();
+            _tokenStore.RefreshTokenResponseChanged -= _reauthenticate;
             _refIdToHandler.Clear();
             _subscriptionKeyToHandler.Clear();
             _onClose?.Invoke();

@@ -117,6 +117,10 @@ namespace Taldeto.Oems.WebService.Tests
             Assert.All(orders, x => Assert.StartsWith("Strategy:PAIRS;Version:1;target_spread:0.1;target_ratio:1.5;leg2_instrument:BP.L;leg1_instrument:VOD.L;",
                 x.GetProperty("workATDLDescription").GetString()));
 
+            // A flag given as a bool counts as its text "true" would.
+            var (primaryFirst, _) = await client.OrderService.RegisterPair(Leg("VOD.L", "BUY"), Leg("BP.L", "SELL"), new SecondLegPrimary());
+            Assert.Contains("6115:Y;6015:N;", (await Snapshot(client, account)).Single(x => Id(x) == Id(primaryFirst)).GetProperty("workBrkSpecATDL").GetString());
+
             var checkedFirst = Leg("VOD.L", "BUY");
             var checkedSecond = Leg("BP.L", "SELL");
             foreach (var leg in new[] { checkedFirst, checkedSecond })
@@ -125,7 +129,7 @@ namespace Taldeto.Oems.WebService.Tests
                 leg.Order.WorkBrkSpecATDL = "8500:PAIRS";
             }
             await client.OrderService.RegisterPair(checkedFirst, checkedSecond);
-            Assert.Equal(4, (await Snapshot(client, account)).Count);
+            Assert.Equal(6, (await Snapshot(client, account)).Count);
         }
 
         [Fact]

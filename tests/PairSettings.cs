@@ -28,4 +28,9 @@ namespace Taldeto.Oems.WebService.Tests
         public string Leg2_Primary { get; set; } = "true";
     }
 
+    public class SecondLegPrimary : PairSettings
+    {
+        public bool Leg2_Primary { get; set; } = true;
+    }
+
 }

@@ -101,9 +101,11 @@ namespace Taldeto.Oems.WebService.Services
             string groupId = Guid.NewGuid().ToString("N");
             // Keys are the property names of pairParameters in lower case and values are their
             // ToString() results, so an anonymous object { Strategy = "X", Target_Ratio = 1.5 }
-            // gives "strategy" -> "X" and "target_ratio" -> "1.5". A property whose value is null
-            // throws here, before any validation runs.
-            var pairParametersDict = pairParameters.GetType().GetProperties().ToDictionary(x => x.Name.ToLower(), x => x.GetValue(pairParameters, null).ToString());
+            // gives "strategy" -> "X" and "target_ratio" -> "1.5". A bool gives "true" or "false",
+            // as the primary flags and ConversionMap spell them. A property whose value is null
+            // counts as not given.
+            var pairParametersDict = pairParameters.GetType().GetProperties().Where(x => x.GetValue(pairParameters, null) != null)
+                .ToDictionary(x => x.Name.ToLower(), x => x.GetValue(pairParameters, null) is bool flag ? (flag ? "true" : "false") : x.GetValue(pairParameters, null).ToString());
 
             var (firstValid, firstError) = _pairRegisterValidator.Validate(firstOrderParameters);
             if (!firstValid)
@@ -151,8 +153,7 @@ namespace Taldeto.Oems.WebService.Services
 
             // At most one primary flag is filled in. With neither given, leg 1 becomes primary.
             // With one given, the other gets the opposite value, but only when the given value is
-            // exactly "true". Any other text, such as "True" from a bool's ToString(), makes the
-            // missing leg "true".
+            // exactly "true". Any other text makes the missing leg "true".
             if (!pairParametersDict.ContainsKey("leg1_primary") && !pairParametersDict.ContainsKey("leg2_primary"))
             {
                 pairParametersDict["leg1_primary"] = "true";
@@ -201,16 +202,17 @@ namespace Taldeto.Oems.WebService.Services
             var workBrkSpecATDL = new List<string>();
             // Same keys as above, but each entry is written as "Tag:value". A value is put through
             // ConversionMap when its tag has an entry there. A value that is missing from that
-            // tag's map throws KeyNotFoundException, and at that point both legs have already been
-            // changed but not sent.
+            // tag's map is refused, and at that point both legs have already been changed but not
+            // sent.
             foreach (System.Collections.DictionaryEntry pair in Oems.WebService.Constants.ParametersToTagMapping)
             {
                 if (pairParametersDict.ContainsKey(pair.Key.ToString().ToLower()))
                 {
                     string value = pairParametersDict[pair.Key.ToString().ToLower()];
-                    if (Oems.WebService.Constants.ConversionMap.ContainsKey(pair.Value.ToString()))
+                    if (Oems.WebService.Constants.ConversionMap.ContainsKey(pair.Value.ToString()) &&
+                        !Oems.WebService.Constants.ConversionMap[pair.Value.ToString()].TryGetValue(value, out value))
                     {
-                        value = Oems.WebService.Constants.ConversionMap[pair.Value.ToString()][value];
+                        throw new ValidationException("invalid pair parameters.");
                     }
                     workBrkSpecATDL.Add(String.Format("{0}:{1}", pair.Value, value));
                 }
@@ -225,8 +227,9 @@ namespace Taldeto.Oems.WebService.Services
             var firstResponseTask = Register(firstOrderParameters);
             var secondResponseTask = Register(secondOrderParameters);
 
-            // Both requests are in flight before either is awaited. If the first one faults, the
-            // second task is never awaited.
+            // Both requests are in flight before either is awaited, and both settle before a
+            // failure is thrown, the first leg's if both fail.
+            await Task.WhenAll(firstResponseTask, secondResponseTask).ConfigureAwait(false);
             var firstResponse1 = await firstResponseTask;
             var secondResponse2 = await secondResponseTask;
 
@@ -264,6 +267,7 @@ namespace Taldeto.Oems.WebService.Services
             var firstResponseTask = Register(firstOrderParameters);
             var secondResponseTask = Register(secondOrderParameters);
 
+            await Task.WhenAll(firstResponseTask, secondResponseTask).ConfigureAwait(false);
             var firstResponse1 = await firstResponseTask;
             var secondResponse2 = await secondResponseTask;
 

@@ -152,8 +152,9 @@ namespace Taldeto.Oems.WebService.Tests
             using var listSubscription = await client.TradingCapabilityService.Subscribe(x => rows.Add(x.ToList()));
             using var rawSubscription = await client.TradingCapabilityService.Subscribe((JsonElement x) => raw.Add(x));
 
-            Assert.Equal(new[] { "BRK", "ALGOX" }, (await rows.WaitFor(x => true)).Select(x => Text(x, "broker")));
-            Assert.True((await raw.WaitFor(x => true)).GetProperty("isComplete").GetBoolean());
+            // Pages of two and one reach the list callback as one list of three.
+            Assert.Equal(new[] { "BRK", "ALGOX", "DMA" }, (await rows.WaitFor(x => true)).Select(x => Text(x, "broker")));
+            await raw.WaitFor(x => x.GetProperty("isComplete").GetBoolean());
         }
     }
 }

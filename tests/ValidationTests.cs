@@ -231,7 +231,9 @@ namespace Taldeto.Oems.WebService.Tests
             Assert.Equal("ClientOrderId must be unique", repeated.Message);
 
             var quote = new QuotesRequestParameters { ClientRequestId = "Q1", Symbol = "EUR=", Broker = "BRK", BrokerAccount = "ACC", IncludedDealers = new List<string>() };
-            await Rejects("one or more required parameters are missing. Required parameters: [ClientRequestId, Symbol, Broker, BrokerAccount, IncludedDealers, ExcludedDealers]", () => _client.QuoteService.Request(new QuotesRequest { Quote = quote }));
+            const string quoteMissing = "one or more required parameters are missing. Required parameters: [ClientRequestId, Symbol, Broker, BrokerAccount, IncludedDealers, ExcludedDealers]";
+            await Rejects(quoteMissing, () => _client.QuoteService.Request(new QuotesRequest { Quote = quote }));
+            await Rejects(quoteMissing, () => _client.QuoteService.Request(new QuotesRequest()));
             quote.ExcludedDealers = new List<string>();
             quote.SymbolType = "ISIN";
             await Rejects("SymbolType is not valid.", () => _client.QuoteService.Request(new QuotesRequest { Quote = quote }));

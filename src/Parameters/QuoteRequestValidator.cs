@@ -11,8 +11,9 @@ namespace Taldeto.Oems.WebService.Parameters
         /// </summary>
         public (bool, string) Validate(QuotesRequest t)
         {
-            // Empty strings and empty lists pass this check; only null is rejected.
-            if (t.Quote.ClientRequestId == null || t.Quote.Symbol == null || t.Quote.Broker == null ||
+            // Empty strings and empty lists pass this check; only null is rejected, and a missing
+            // quote fails it as a whole.
+            if (t.Quote == null || t.Quote.ClientRequestId == null || t.Quote.Symbol == null || t.Quote.Broker == null ||
                 t.Quote.BrokerAccount == null || t.Quote.IncludedDealers == null || t.Quote.ExcludedDealers == null)
             {
                 return (false,

@@ -6,7 +6,7 @@ namespace Taldeto.Oems.WebService.Parameters
     public class QuotesRequest
     {
         /// <summary>
-        /// Nullable; no validator here checks that a quote is present.
+        /// Nullable; QuoteRequestValidator refuses a request without a quote.
         /// </summary>
         [JsonPropertyName("quote")]
         public QuotesRequestParameters? Quote { get; set; }

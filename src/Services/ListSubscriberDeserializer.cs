@@ -34,9 +34,8 @@ namespace Taldeto.Oems.WebService.Services
                 parameters,
                 items =>
                 {
-                    // Each element is turned back into JSON text and parsed again as T; a null
-                    // JSON item yields a null entry.
-                    var data = items.Select(item => JsonSerializer.Deserialize<T>(item.ToString()));
+                    // Each element is deserialized as T; a null JSON item yields a null entry.
+                    var data = items.Select(item => JsonSerializer.Deserialize<T>(item));
                     // ToList forces deserialization inside the callback, so a parse error throws
                     // there rather than later.
                     onUpdate(data.ToList());

@@ -21,7 +21,7 @@ namespace Taldeto.Oems.WebService.Services
 
         public Task<IDisposable> Subscribe(Action<IEnumerable<JsonElement>> onUpdate)
         {
-            return _listSubscriber.Subscribe(new TradingCapabilitySubscriptionParameters(), onUpdate);
+            return _listSubscriber.SubscribeWithSnapshotMerge(new TradingCapabilitySubscriptionParameters(), onUpdate);
         }
 
         public Task<IDisposable> Subscribe(Action<JsonElement> onUpdate)

@@ -104,8 +104,8 @@ namespace Taldeto.Oems.WebService.Services
             // gives "strategy" -> "X" and "target_ratio" -> "1.5". A bool gives "true" or "false",
             // as the primary flags and ConversionMap spell them. A property whose value is null
             // counts as not given.
-            var pairParametersDict = pairParameters.GetType().GetProperties().Where(x => x.GetValue(pairParameters, null) != null)
-                .ToDictionary(x => x.Name.ToLower(), x => x.GetValue(pairParameters, null) is bool flag ? (flag ? "true" : "false") : x.GetValue(pairParameters, null).ToString());
+            var pairParametersDict = pairParameters.GetType().GetProperties().Select(x => (Name: x.Name.ToLower(), Value: x.GetValue(pairParameters, null)))
+                .Where(x => x.Value != null).ToDictionary(x => x.Name, x => x.Value is bool flag ? (flag ? "true" : "false") : x.Value.ToString());
 
             var (firstValid, firstError) = _pairRegisterValidator.Validate(firstOrderParameters);
             if (!firstValid)

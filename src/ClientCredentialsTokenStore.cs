@@ -93,7 +93,7 @@ namespace Taldeto.Oems.WebService
             {
                 // Refreshes when 90% of the lifetime has elapsed, with a floor of 60 s. For
                 // example, 3600 s gives 3240 s, and 30 s gives 60 s.
-                _tokenRefreshInterval = Math.Max(_minTokenRefreshInterval, (refreshTokenResponse.ExpiresIn - (double)(refreshTokenResponse.ExpiresIn * 0.1)));
+                _tokenRefreshInterval = Math.Max(_minTokenRefreshInterval, (refreshTokenResponse.ExpiresIn - refreshTokenResponse.ExpiresIn * 0.1));
                 // The timer interval is in milliseconds. An expiry of zero or less schedules
                 // nothing, so the token is never refreshed again.
                 ScheduleNextTokenRefresh(_tokenRefreshInterval * 1000);

@@ -132,7 +132,7 @@ namespace Taldeto.Oems.WebService
             {
                 // A passive store schedules 5 s earlier than the active one. For example, 3600 s
                 // gives 3240 s active and 3235 s passive, never below 60 s.
-                _tokenRefreshInterval = Math.Max(_minTokenRefreshInterval, (refreshTokenResponse.ExpiresIn - (double)(refreshTokenResponse.ExpiresIn * 0.1)) - ((_active) ? 0 : 5));
+                _tokenRefreshInterval = Math.Max(_minTokenRefreshInterval, (refreshTokenResponse.ExpiresIn - refreshTokenResponse.ExpiresIn * 0.1) - ((_active) ? 0 : 5));
                 ScheduleNextTokenRefresh(_tokenRefreshInterval * 1000);
             }
             return refreshTokenResponse;

@@ -99,7 +99,7 @@ namespace Taldeto.Oems.WebService
                 {
                     // Refreshes at 90% of the lifetime, with a floor of 60 s. For example, 300 s
                     // gives 270 s.
-                    _tokenRefreshInterval = Math.Max(_minTokenRefreshInterval, (refreshTokenResponse.ExpiresIn - (double)(refreshTokenResponse.ExpiresIn * 0.1)));
+                    _tokenRefreshInterval = Math.Max(_minTokenRefreshInterval, (refreshTokenResponse.ExpiresIn - refreshTokenResponse.ExpiresIn * 0.1));
                     ScheduleNextTokenRefresh(_tokenRefreshInterval * 1000);
                 }
                 return refreshTokenResponse;

@@ -43,7 +43,7 @@ namespace Taldeto.Oems.WebService.Services
 
             // This overload merges updates onto the snapshot and hands the callback a list of
             // elements. The one below passes single elements through the plain Subscribe path.
-            return ((IListSubscriber)_listSubscriber).SubscribeWithSnapshotMerge(parameters, onUpdate);
+            return _listSubscriber.SubscribeWithSnapshotMerge(parameters, onUpdate);
         }
 
         public Task<IDisposable> Subscribe(OrderSubscriptionParameters parameters, Action<JsonElement> onUpdate)
@@ -55,7 +55,7 @@ namespace Taldeto.Oems.WebService.Services
                 throw new ValidationException(error);
             }
 
-            return ((IListSubscriber)_listSubscriber).Subscribe(parameters, onUpdate);
+            return _listSubscriber.Subscribe(parameters, onUpdate);
         }
 
         public Task<IDisposable> SubscribeDeserialized(OrderSubscriptionParameters parameters, Action<OrderSubscriptionUpdate> onUpdate)
@@ -79,9 +79,9 @@ namespace Taldeto.Oems.WebService.Services
                 throw new ValidationException(error);
             }
 
-            // The cast keeps this call on the list-callback overload. An Action<IEnumerable<T>>
-            // converts to Action<IList<T>> through delegate contravariance.
-            return _listSubscriber.SubscribeDeserialized(parameters, (Action<IList<OrderUpdate>>)onUpdate);
+            // An Action<IEnumerable<T>> converts to Action<IList<T>> through delegate
+            // contravariance, so this call takes the list-callback overload.
+            return _listSubscriber.SubscribeDeserialized(parameters, onUpdate);
         }
 
         public Task<JsonElement> Register(OrderRegister parameters)

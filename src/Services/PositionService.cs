@@ -51,8 +51,8 @@ namespace Taldeto.Oems.WebService.Services
         }
 
         /// <summary>
-        /// The cast picks the IList overload of SubscribeDeserialized; without it the call can be
-        /// ambiguous with the single-update overload.
+        /// Takes the IList overload of SubscribeDeserialized, since a callback over IEnumerable
+        /// converts to one over IList through delegate contravariance.
         /// </summary>
         public Task<IDisposable> SubscribeDeserialized(PositionSubscriptionParameters parameters, Action<IEnumerable<PositionUpdate>> onUpdate)
         {
@@ -62,7 +62,7 @@ namespace Taldeto.Oems.WebService.Services
                 throw new ValidationException(message);
             }
 
-            return _listSubscriber.SubscribeDeserialized(parameters, (Action<IList<PositionUpdate>>)onUpdate);
+            return _listSubscriber.SubscribeDeserialized(parameters, onUpdate);
         }
 
         /// <summary>

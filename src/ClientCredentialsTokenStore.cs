@@ -48,8 +48,7 @@ namespace Taldeto.Oems.WebService
             {
                 try
                 {
-                    var retVal = await FetchTokens().ConfigureAwait(false);
-                    _refreshTokenResponse = retVal;
+                    _refreshTokenResponse = await FetchTokens().ConfigureAwait(false);
                     RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
                 }
                 catch (Exception ex)
@@ -103,8 +102,7 @@ namespace Taldeto.Oems.WebService
 
         public async Task<RefreshTokenResponse> Start()
         {
-            var retval = await FetchTokens().ConfigureAwait(false);
-            _refreshTokenResponse = retval;
+            _refreshTokenResponse = await FetchTokens().ConfigureAwait(false);
             return _refreshTokenResponse;
         }
 

@@ -44,8 +44,7 @@ namespace Taldeto.Oems.WebService
             {
                 try
                 {
-                    var retVal = await FetchTokens().ConfigureAwait(false);
-                    _refreshTokenResponse = retVal;
+                    _refreshTokenResponse = await FetchTokens().ConfigureAwait(false);
                     if (_refreshTokenResponse != null)
                         RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
                 }

@@ -43,8 +43,7 @@ namespace Taldeto.Oems.WebService
             {
                 try
                 {
-                    var retVal = await FetchTokens().ConfigureAwait(false);
-                    _refreshTokenResponse = retVal;
+                    _refreshTokenResponse = await FetchTokens().ConfigureAwait(false);
                     RefreshTokenResponseChanged?.Invoke(this, _refreshTokenResponse);
                 }
                 catch (Exception ex)
@@ -123,8 +122,7 @@ namespace Taldeto.Oems.WebService
 
         public async Task<RefreshTokenResponse> Start()
         {
-            var retval = await FetchTokens().ConfigureAwait(false);
-            _refreshTokenResponse = retval;
+            _refreshTokenResponse = await FetchTokens().ConfigureAwait(false);
             return _refreshTokenResponse;
         }
 

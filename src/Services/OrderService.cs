@@ -119,7 +119,7 @@ namespace Taldeto.Oems.WebService.Services
                 throw new ValidationException(secondError);
             }
 
-            var constants = Oems.WebService.Constants.ParametersToTagMapping.Keys;
+            var constants = Constants.ParametersToTagMapping.Keys;
             string[] allowedConstants = new string[Constants.ParametersToTagMapping.Count];
             constants.CopyTo(allowedConstants, 0);
             // Every supplied pair parameter must be a key of ParametersToTagMapping, compared
@@ -187,7 +187,7 @@ namespace Taldeto.Oems.WebService.Services
             // Output order follows the enumeration order of ParametersToTagMapping, not the
             // property order of pairParameters. Each entry is written as "Key:value" joined by
             // ';', for example "strategy:X;target_ratio:1.5" when the keys are named that way.
-            foreach (System.Collections.DictionaryEntry pair in Oems.WebService.Constants.ParametersToTagMapping)
+            foreach (System.Collections.DictionaryEntry pair in Constants.ParametersToTagMapping)
             {
                 if (pairParametersDict.ContainsKey(pair.Key.ToString().ToLower()))
                 {
@@ -204,13 +204,13 @@ namespace Taldeto.Oems.WebService.Services
             // ConversionMap when its tag has an entry there. A value that is missing from that
             // tag's map is refused, and at that point both legs have already been changed but not
             // sent.
-            foreach (System.Collections.DictionaryEntry pair in Oems.WebService.Constants.ParametersToTagMapping)
+            foreach (System.Collections.DictionaryEntry pair in Constants.ParametersToTagMapping)
             {
                 if (pairParametersDict.ContainsKey(pair.Key.ToString().ToLower()))
                 {
                     string value = pairParametersDict[pair.Key.ToString().ToLower()];
-                    if (Oems.WebService.Constants.ConversionMap.ContainsKey(pair.Value.ToString()) &&
-                        !Oems.WebService.Constants.ConversionMap[pair.Value.ToString()].TryGetValue(value, out value))
+                    if (Constants.ConversionMap.ContainsKey(pair.Value.ToString()) &&
+                        !Constants.ConversionMap[pair.Value.ToString()].TryGetValue(value, out value))
                     {
                         throw new ValidationException("invalid pair parameters.");
                     }
@@ -230,10 +230,7 @@ namespace Taldeto.Oems.WebService.Services
             // Both requests are in flight before either is awaited, and both settle before a
             // failure is thrown, the first leg's if both fail.
             await Task.WhenAll(firstResponseTask, secondResponseTask).ConfigureAwait(false);
-            var firstResponse1 = await firstResponseTask;
-            var secondResponse2 = await secondResponseTask;
-
-            return (firstResponse1, secondResponse2);
+            return (await firstResponseTask, await secondResponseTask);
         }
 
         public async Task<(JsonElement, JsonElement)> RegisterPair(PairOrderRegister firstOrderParameters, PairOrderRegister secondOrderParameters)
@@ -268,10 +265,7 @@ namespace Taldeto.Oems.WebService.Services
             var secondResponseTask = Register(secondOrderParameters);
 
             await Task.WhenAll(firstResponseTask, secondResponseTask).ConfigureAwait(false);
-            var firstResponse1 = await firstResponseTask;
-            var secondResponse2 = await secondResponseTask;
-
-            return (firstResponse1, secondResponse2);
+            return (await firstResponseTask, await secondResponseTask);
         }
 
         public Task<JsonElement> Send(object parameters)

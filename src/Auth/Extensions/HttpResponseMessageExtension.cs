@@ -34,9 +34,7 @@ namespace Taldeto.Oems.WebService.Auth.Extensions
             }
 
             // A successful status with a JSON null body deserializes to null.
-            var result = System.Text.Json.JsonSerializer.Deserialize<RefreshTokenResponse>(responseBody);
-
-            return result;
+            return System.Text.Json.JsonSerializer.Deserialize<RefreshTokenResponse>(responseBody);
         }
 
         /// <summary>

@@ -325,13 +325,9 @@ namespace Taldeto.Oems.WebService
         public const string ExecutionFieldQuantity              = "quantity";
         public const string ExecutionFieldPrice                 = "price";
         public const string ExecutionFieldTime                  = "time";
-        /// <summary>
-        /// The constant names are spelled Commision, but the wire values are spelled commission;
-        /// only the string values matter on the wire.
-        /// </summary>
-        public const string ExecutionFieldCommision             = "commission";
-        public const string ExecutionFieldCommisionType         = "commissionType";
-        public const string ExecutionFieldCommisionCurrency     = "commissionCurrency";
+        public const string ExecutionFieldCommission            = "commission";
+        public const string ExecutionFieldCommissionType        = "commissionType";
+        public const string ExecutionFieldCommissionCurrency    = "commissionCurrency";
         public const string ExecutionFieldIsCanceled            = "isCanceled";
         public const string ExecutionFieldExecutionExchange     = "executionExchange";
         public const string ExecutionFieldIsSuspended           = "isSuspended";
@@ -350,10 +346,10 @@ namespace Taldeto.Oems.WebService
         public const string ExecutionFieldLastCapacity          = "lastCapacity";
 
         // --------------------- ANALYTICS SERVICE     -------------------------
-        public const string ServiceAnalyitcs = "analytics";
+        public const string ServiceAnalytics = "analytics";
        
         // ----- Messages sent --------------------------
-        public const string DataFieldAnalyitcs = "analytics";
+        public const string DataFieldAnalytics = "analytics";
         
         // ----- Message received --------------------------
         public const string ParamOrderID = "orderId";
@@ -472,7 +468,7 @@ namespace Taldeto.Oems.WebService
         
 
         // --------------------- ALGO SERVICE  -------------------------
-        public const string SeriveAlgo = "algo";
+        public const string ServiceAlgo = "algo";
 
         // ----- Get Algo Strategies -------------
         public const string ActionGetAlgoStrategies = "get-algo-strategies";

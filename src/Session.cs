@@ -58,7 +58,7 @@ namespace Taldeto.Oems.WebService
         /// Allows one outgoing frame at a time. Concurrent callers must not interleave SendAsync on
         /// one socket.
         /// </summary>
-        private readonly SemaphoreSlim _sendSemphaphore;
+        private readonly SemaphoreSlim _sendSemaphore;
 
         public event Action<Exception> Error;
 
@@ -90,7 +90,7 @@ namespace Taldeto.Oems.WebService
             // A cloned session shares the token store with the session it came from, so only the
             // non-cloned one disposes it.
             _isCloned = isCloned;
-            _sendSemphaphore = new SemaphoreSlim(1);
+            _sendSemaphore = new SemaphoreSlim(1);
         }
 
         /// <summary>
@@ -448,14 +448,14 @@ namespace Taldeto.Oems.WebService
             var buffer = Encoding.UTF8.GetBytes(json);
             var segment = new ArraySegment<byte>(buffer);
 
-            await _sendSemphaphore.WaitAsync(cancellationToken);
+            await _sendSemaphore.WaitAsync(cancellationToken);
             try
             {
                 await _webSocket.SendAsync(segment, WebSocketMessageType.Text, true, cancellationToken);
             }
             finally
             {
-                _sendSemphaphore.Release();
+                _sendSemaphore.Release();
             }
         }
 

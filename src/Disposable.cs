@@ -14,11 +14,9 @@ namespace Taldeto.Oems.WebService
         /// </summary>
         private Func<Task>? _dispose;
 
-        public Disposable(Func<Task> _dispose)
+        public Disposable(Func<Task> dispose)
         {
-            // The parameter shares its name with the field, so this. is needed to assign the field
-            // and not the parameter.
-            this._dispose = _dispose ?? throw new ArgumentNullException(nameof(_dispose));
+            _dispose = dispose ?? throw new ArgumentNullException(nameof(dispose));
         }
 
         /// <inheritdoc />

@@ -173,9 +173,9 @@ internal class OrderRegisterValidator : OrderActionValidator<OrderRegisterParame
             }
         }
 
-        if (!ValidateParentChild(t.Order, out string? s))
+        if (!ValidateParentChild(t.Order, out string? parentChildMsg))
         {
-            return (false, s!);
+            return (false, parentChildMsg!);
         }
 
         return (true, string.Empty);

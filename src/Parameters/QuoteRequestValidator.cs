@@ -20,11 +20,11 @@ namespace Taldeto.Oems.WebService.Parameters
                     "one or more required parameters are missing. Required parameters: [ClientRequestId, Symbol, Broker, BrokerAccount, IncludedDealers, ExcludedDealers]");
             }
 
-            var validDealers = new HashSet<string> { "TALDETO","REUTERS", "CASPIAN", "BLOOMBERG" };
+            var validSymbolTypes = new HashSet<string> { "TALDETO","REUTERS", "CASPIAN", "BLOOMBERG" };
 
             // A null SymbolType is allowed. A non-null value is upper-cased before lookup, so the
             // match ignores case: "reuters" passes.
-            if (t.Quote.SymbolType != null && !validDealers.Contains(t.Quote.SymbolType.ToUpper()))
+            if (t.Quote.SymbolType != null && !validSymbolTypes.Contains(t.Quote.SymbolType.ToUpper()))
             {
                 return (false, "SymbolType is not valid.");
             }

@@ -152,7 +152,7 @@ namespace Taldeto.Oems.WebService.Services
         {
             // Only "create" is accepted; any other action, or null, throws before validation or
             // sending.
-            var responseMap = new Dictionary<string, Func<BorrowOrderCreate, Task<JsonElement>>>
+            var methodDictionary = new Dictionary<string, Func<BorrowOrderCreate, Task<JsonElement>>>
             {
                 { "create", Create },
             };
@@ -161,7 +161,7 @@ namespace Taldeto.Oems.WebService.Services
             IEnumerable<AggregateException>? aggregateExceptions = null;
             var errorItems = new List<JsonElement>();
 
-            if (action == null || !responseMap.TryGetValue(action, out var actionToSendMessage))
+            if (action == null || !methodDictionary.TryGetValue(action, out var actionToSendMessage))
             {
                 throw new OemsWebServiceException("Invalid action.");
             }
@@ -206,7 +206,7 @@ namespace Taldeto.Oems.WebService.Services
 
             // Cancelled tasks are neither completed nor faulted, so they add no item to the
             // result.
-            var normalTasks = tasks
+            var tasksResult = tasks
                 .Where(t => t.Status == TaskStatus.RanToCompletion)
                 .Select(t => t.Result)
                 .ToArray();
@@ -223,7 +223,7 @@ namespace Taldeto.Oems.WebService.Services
 
             // Results come successes first, then errors, so positions do not match the input
             // order; with empty input the list is empty.
-            var items = normalTasks.ToList();
+            var items = tasksResult.ToList();
             foreach (var item in errorItems)
             {
                 items.Add(item);

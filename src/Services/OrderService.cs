@@ -132,9 +132,9 @@ namespace Taldeto.Oems.WebService.Services
 
             // Every key listed here must be present. Checking is by exact match against the
             // lower-cased dictionary, so these names must stay lower case.
-            var mandatory_keys = new[] { "strategy", "version", "leg1_concurrency", "leg2_concurrency", "leg1_executing_broker", "leg2_executing_broker",
+            var mandatoryKeys = new[] { "strategy", "version", "leg1_concurrency", "leg2_concurrency", "leg1_executing_broker", "leg2_executing_broker",
                 "leg1_execution_style", "leg2_execution_style", "leg1_slice_manual", "leg2_slice_manual", "leg_strategy" , "pairs_ord_status" , "target_ratio" ,"target_spread"};
-            if (!mandatory_keys.All(k => pairParametersDict.ContainsKey(k)))
+            if (!mandatoryKeys.All(k => pairParametersDict.ContainsKey(k)))
             {
                 throw new ValidationException("invalid pair parameters.");
             }
@@ -342,7 +342,7 @@ namespace Taldeto.Oems.WebService.Services
 
             var responses = new List<Task<JsonElement>>();
             IEnumerable<AggregateException> aggregateExceptions = null;
-            var failedResponces = new List<JsonElement>();
+            var failedResponses = new List<JsonElement>();
 
             // A null or unknown action throws before any request is issued.
             if (action == null || !methodDictionary.TryGetValue(action, out Func<Object, Task<JsonElement>> method))
@@ -361,7 +361,7 @@ namespace Taldeto.Oems.WebService.Services
                 catch (Exception ex)
                 {
                     var errorMessage = JsonSerializer.SerializeToElement(ex.Message);
-                    failedResponces.Add(errorMessage);
+                    failedResponses.Add(errorMessage);
                 }
             }
 
@@ -385,9 +385,9 @@ namespace Taldeto.Oems.WebService.Services
             var tasksResult = responses.Where(t => t.Status == TaskStatus.RanToCompletion).Select(t => t.Result).ToArray();
             // An AggregateException's Message wraps the inner messages rather than repeating one
             // of them exactly.
-            if (aggregateExceptions != null) foreach (var exception in aggregateExceptions) { var errorMessage = JsonSerializer.SerializeToElement(exception.Message); failedResponces.Add(errorMessage); }
+            if (aggregateExceptions != null) foreach (var exception in aggregateExceptions) { var errorMessage = JsonSerializer.SerializeToElement(exception.Message); failedResponses.Add(errorMessage); }
             var combinedResult = tasksResult.ToList();
-            foreach (var response in failedResponces) { combinedResult.Add(response); }
+            foreach (var response in failedResponses) { combinedResult.Add(response); }
             return combinedResult;
         }
 
@@ -400,7 +400,7 @@ namespace Taldeto.Oems.WebService.Services
 
             var responses = new List<Task<JsonElement>>();
             IEnumerable<AggregateException> aggregateExceptions = null;
-            var failedResponces = new List<JsonElement>();
+            var failedResponses = new List<JsonElement>();
 
             if (action == null || !methodDictionary.TryGetValue(action, out Func<OrderRegister, Task<JsonElement>> method))
             {
@@ -426,7 +426,7 @@ namespace Taldeto.Oems.WebService.Services
                 catch (Exception ex)
                 {
                     var errorMessage = JsonSerializer.SerializeToElement(ex.Message);
-                    failedResponces.Add(errorMessage);
+                    failedResponses.Add(errorMessage);
                 }
             }
             try
@@ -439,9 +439,9 @@ namespace Taldeto.Oems.WebService.Services
             }
 
             var tasksResult = responses.Where(t => t.Status == TaskStatus.RanToCompletion).Select(t => t.Result).ToArray();
-            if (aggregateExceptions != null) foreach (var exception in aggregateExceptions) { var errorMessage = JsonSerializer.SerializeToElement(exception.Message); failedResponces.Add(errorMessage); }
+            if (aggregateExceptions != null) foreach (var exception in aggregateExceptions) { var errorMessage = JsonSerializer.SerializeToElement(exception.Message); failedResponses.Add(errorMessage); }
             var combinedResult = tasksResult.ToList();
-            foreach (var response in failedResponces) { combinedResult.Add(response); }
+            foreach (var response in failedResponses) { combinedResult.Add(response); }
             return combinedResult;
         }
 

@@ -27,7 +27,7 @@ namespace Taldeto.Oems.WebService.Auth.Extensions
                 // else is reported as HttpRequestException with the raw body.
                 if (oauthError == null || oauthError.ErrorDescription == null)
                 {
-                    throw new HttpRequestException(Deserialize(response, responseBody));
+                    throw new HttpRequestException(FailureMessage(response, responseBody));
                 }
 
                 throw new OAuth2Exception((int)response.StatusCode, "Authentication failed: " + oauthError?.ErrorDescription, oauthError);
@@ -38,10 +38,9 @@ namespace Taldeto.Oems.WebService.Auth.Extensions
         }
 
         /// <summary>
-        /// Builds the error text from the status code and the raw body; despite its name, nothing
-        /// is deserialized.
+        /// Builds the error text from the status code and the raw body.
         /// </summary>
-        private static string Deserialize(HttpResponseMessage response, string responseBody)
+        private static string FailureMessage(HttpResponseMessage response, string responseBody)
         {
             return $"HTTP request failed with status code {response.StatusCode}: {responseBody}";
         }

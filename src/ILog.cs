@@ -5,9 +5,9 @@ namespace Taldeto.Oems.WebService
     /// </summary>
     interface ILog
     {
-        void Debug(string v);
-        void Info(string v);
-        void Warn(string v);
-        void Error(string v);
+        void Debug(string message);
+        void Info(string message);
+        void Warn(string message);
+        void Error(string message);
     }
 }
